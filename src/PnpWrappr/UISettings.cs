@@ -79,6 +79,25 @@ namespace Autodesk.ProcessPower.P3dUI
         protected unsafe AcPp3dUISettings* m_pUISettings;
         protected unsafe AcPp3dUISettingsReactorMgd* m_pReactor;
 
+        public unsafe UISettings(AcPp3dUISettings* pUISettings)
+        {
+            m_pUISettings = pUISettings;
+            m_pReactor = (AcPp3dUISettingsReactorMgd*)Marshal.AllocHGlobal(sizeof(AcPp3dUISettingsReactorMgd));
+            m_pReactor->p_managed = GCHandle.ToIntPtr(GCHandle.Alloc(this)).ToPointer();
+            m_pUISettings->addReactor(m_pReactor);
+        }
+
+        protected unsafe void CleanUp()
+        {
+            if (m_pReactor != null)
+            {
+                m_pUISettings->removeReactor(m_pReactor);
+                GCHandle.FromIntPtr(new IntPtr(m_pReactor->p_managed)).Free();
+                Marshal.FreeHGlobal(new IntPtr(m_pReactor));
+                m_pReactor = null;
+            }
+        }
+
         public void RaiseSettingChanged(SettingType type)
         {
             SettingChangedEventHandler del = OnSettingChanged;

@@ -58,6 +58,47 @@ namespace Autodesk.ProcessPower.Windows
             UpdateDialogLocation(sz);
         }
 
+        // puts the dialog at dialogLoc, on the side that keeps it inside the screen's working area, its beak at the tracked point
+        public void UpdateDialogLocation(Size sz)
+        {
+            System.Drawing.Point loc;
+            System.Drawing.Point dialogLoc;
+            if (GetGDI(out loc, out dialogLoc))
+            {
+                PresentationSource source = PresentationSource.FromVisual(Dialog);
+                if (source != null)
+                {
+                    Rect workingArea = GetScreenWorkingAreaFromPoint(loc);
+                    Vector szUnit = source.CompositionTarget.TransformToDevice.Transform(new Vector(sz.Width, sz.Height));
+                    bool left = !workingArea.IsEmpty && dialogLoc.X + szUnit.X > workingArea.Right;
+                    bool up = !workingArea.IsEmpty && dialogLoc.Y + szUnit.Y > workingArea.Bottom;
+                    Point ptUnit = new Point(left ? dialogLoc.X - szUnit.X : dialogLoc.X, up ? dialogLoc.Y - szUnit.Y : dialogLoc.Y);
+                    Point pt = source.CompositionTarget.TransformFromDevice.Transform(ptUnit);
+                    Dialog.Left = pt.X;
+                    Dialog.Top = pt.Y;
+                    BeakyBorder wrapper = Dialog.Content as BeakyBorder;
+                    if (wrapper != null)
+                    {
+                        wrapper.Beak = up ? (left ? BeakPlacement.BottomRight : BeakPlacement.BottomLeft) : (left ? BeakPlacement.TopRight : BeakPlacement.TopLeft);
+                    }
+                }
+            }
+        }
+
+        // the tracked point and the point TrackPos + TrackVec on the screen, in device pixels, through the active document's view
+        public bool GetGDI(out System.Drawing.Point loc, out System.Drawing.Point dialogLoc)
+        {
+            acAp.Document doc = acAp.Application.DocumentManager.MdiActiveDocument;
+            if (doc == null)
+            {
+                loc = dialogLoc = System.Drawing.Point.Empty;
+                return false;
+            }
+            loc = doc.View.WorldToScreen(TrackPos);
+            dialogLoc = doc.View.WorldToScreen(TrackPos + TrackVec);
+            return true;
+        }
+
         public void DialogMoved()
         {
             System.Drawing.Point loc;
@@ -128,9 +169,40 @@ namespace Autodesk.ProcessPower.Windows
             Associate(dlg, doc, pos, vec, false);
         }
 
+        public static void Associate(Window dlg, acAp.Document doc, acGeom.Point3d pos, acGeom.Vector3d vec, [MarshalAs(UnmanagedType.U1)] bool bFollow)
+        {
+            if (m_docWinMap == null)
+            {
+                m_docWinMap = new Dictionary<acAp.Document, MapItem>();
+                acAp.Application.DocumentManager.DocumentToBeDestroyed += OnDocumentToBeDestroyed;
+            }
+            MapItem item = new MapItem(dlg, pos, vec, bFollow);
+            m_docWinMap[doc] = item;
+            dlg.Closing += OnClosing;
+            dlg.LocationChanged += delegate { item.DialogMoved(); };
+            dlg.SizeChanged += delegate
+            {
+                if (item.Follow) { item.UpdateDialogLocation(); }
+            };
+            doc.Editor.EnteringQuiescentState += OnEnteringQuiescentState;
+        }
+
         public static void SetNewTrackingLocation(Window dlg, acGeom.Point3d pos, acGeom.Vector3d vec)
         {
             SetNewTrackingLocation(dlg, pos, vec, false);
+        }
+
+        public static void SetNewTrackingLocation(Window dlg, acGeom.Point3d pos, acGeom.Vector3d vec, [MarshalAs(UnmanagedType.U1)] bool bFollow)
+        {
+            acAp.Document doc = FindDocument(dlg);
+            if (doc != null)
+            {
+                MapItem rt = m_docWinMap[doc];
+                rt.TrackPos = pos;
+                rt.TrackVec = vec;
+                if (bFollow) { rt.Follow = true; }
+                if (rt.Follow) { rt.UpdateDialogLocation(); }
+            }
         }
 
         public static void Dissociate(acAp.Document doc)
@@ -146,11 +218,71 @@ namespace Autodesk.ProcessPower.Windows
             }
         }
 
+        public static void Dissociate(Window dlg)
+        {
+            acAp.Document doc = FindDocument(dlg);
+            if (doc != null)
+            {
+                doc.Editor.EnteringQuiescentState -= OnEnteringQuiescentState;
+                m_docWinMap.Remove(doc);
+            }
+        }
+
+        private static acAp.Document FindDocument(Window dlg)
+        {
+            if (m_docWinMap != null)
+            {
+                foreach (KeyValuePair<acAp.Document, MapItem> pair in m_docWinMap)
+                {
+                    if (pair.Value.Dialog == dlg) { return pair.Key; }
+                }
+            }
+            return null;
+        }
+
         public static void SendModelessInterrupt(int reason, [MarshalAs(UnmanagedType.U1)]bool switchFocus) { SendModelessInterrupt(new ModelessEventBase(reason), switchFocus); }
 
         public static void SendModelessInterrupt(int reason) { SendModelessInterrupt(new ModelessEventBase(reason), true); }
 
         public static void SendModelessInterrupt(ModelessEventBase e) { SendModelessInterrupt(e, true);  }
+
+        public static unsafe void SendModelessInterrupt(ModelessEventBase e, [MarshalAs(UnmanagedType.U1)] bool switchFocus)
+        {
+            acAp.Document doc = acAp.Application.DocumentManager.MdiActiveDocument;
+            MapItem rt = null;
+            if (m_docWinMap != null && doc != null && m_docWinMap.TryGetValue(doc, out rt))
+            {
+                rt.QueueEvent(e);
+                if (switchFocus)
+                {
+                    CView* acadView = Module1.acedGetAcadDwgView();
+                    if (acadView != null) { Module1.hg((CWnd*)acadView); }
+                }
+            }
+        }
+
+        // the drawing's view changed: each following dialog moves to its point again, on its own thread
+        public static void InvalidateTracking()
+        {
+            if (m_docWinMap != null)
+            {
+                foreach (KeyValuePair<acAp.Document, MapItem> pair in m_docWinMap)
+                {
+                    pair.Value.NeedUpdate = true;
+                    pair.Value.Dialog.Dispatcher.BeginInvoke(new UpdateLocationDelegate(UpdateLocation), pair);
+                }
+            }
+        }
+
+        private static void UpdateLocation(ValueType pair)
+        {
+            MapItem rt = ((KeyValuePair<acAp.Document, MapItem>)pair).Value;
+            if (rt.Follow && rt.NeedUpdate)
+            {
+                rt.NeedUpdate = false;
+                rt.UpdateDialogLocation();
+            }
+        }
 
         public static ModelessEventBase GetNextEvent(acAp.Document doc)
         {
