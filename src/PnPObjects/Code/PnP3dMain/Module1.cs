@@ -26,7 +26,7 @@ namespace PnP3dMain
             string partName = string.Empty;
             System.IntPtr docPtr = new System.IntPtr(pDoc);
             var document = Autodesk.AutoCAD.ApplicationServices.Document.Create(docPtr);
-            return Autodesk.ProcessPower.ProjectManager.PnPProjectUtils.DoesDocumentBelongToCurrentProject(document, ref partName, ref projectInfo) == default(Autodesk.ProcessPower.ProjectManager.DwgProject)
+            return Autodesk.ProcessPower.ProjectManager.PnPProjectUtils.DoesDocumentBelongToCurrentProject(document, ref partName, ref projectInfo) != default(Autodesk.ProcessPower.ProjectManager.DwgProject)
                 && string.Compare(partName, "piping", true) == 0;
         }
 
