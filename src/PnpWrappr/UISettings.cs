@@ -107,11 +107,11 @@ namespace Autodesk.ProcessPower.P3dUI
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool practical)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             unsafe
             {
-                if (practical)
+                if (disposing)
                 {
                     CleanUp();
                 }
