@@ -82,5 +82,5 @@ public static unsafe class Module1
         return Application.DocumentManager.MdiActiveDocument == null ? null : (CView*)s_dwgView;
     }
 
-    public static void hg(CWnd* pWnd) { FocusedWindow = pWnd; }
+    public static void SetFocus(CWnd* pWnd) { FocusedWindow = pWnd; }
 }

@@ -256,7 +256,7 @@ namespace Autodesk.ProcessPower.Windows
                 if (switchFocus)
                 {
                     CView* acadView = Module1.acedGetAcadDwgView();
-                    if (acadView != null) { Module1.hg((CWnd*)acadView); }
+                    if (acadView != null) { Module1.SetFocus((CWnd*)acadView); }
                 }
             }
         }
@@ -341,7 +341,7 @@ namespace Autodesk.ProcessPower.Windows
             { 
                 Dissociate(dlg);
                 CView* acadView = Module1.acedGetAcadDwgView();
-                if (acadView != null) { Module1.hg((CWnd*)acadView); }
+                if (acadView != null) { Module1.SetFocus((CWnd*)acadView); }
             }
         }
     }
