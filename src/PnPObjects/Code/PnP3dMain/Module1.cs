@@ -24,9 +24,8 @@ namespace PnP3dMain
 
             string projectInfo = string.Empty;
             string partName = string.Empty;
-            System.IntPtr docPtr = new System.IntPtr(pDoc);
-            var document = Autodesk.AutoCAD.ApplicationServices.Document.Create(docPtr);
-            return Autodesk.ProcessPower.ProjectManager.PnPProjectUtils.DoesDocumentBelongToCurrentProject(document, ref partName, ref projectInfo) != default(Autodesk.ProcessPower.ProjectManager.DwgProject)
+            var document = Autodesk.AutoCAD.ApplicationServices.Document.Create(new IntPtr(pDoc));
+            return Autodesk.ProcessPower.ProjectManager.PnPProjectUtils.DoesDocumentBelongToCurrentProject(document, ref partName, ref projectInfo) != null
                 && string.Compare(partName, "piping", true) == 0;
         }
 
@@ -76,9 +75,7 @@ namespace PnP3dMain
 
         internal static unsafe void RaiseUISettingChanged(AcPp3dUISettingsReactorMgd* pMgd, AcPp3dUISettingsReactor.ESetting type)
         {
-            System.IntPtr intPtr = new System.IntPtr(pMgd->p_managed);
-            System.Runtime.InteropServices.GCHandle gcHandle = (System.Runtime.InteropServices.GCHandle)intPtr;
-            var reactor = (Autodesk.ProcessPower.P3dUI.UISettings)gcHandle.Target;
+            var reactor = (Autodesk.ProcessPower.P3dUI.UISettings)System.Runtime.InteropServices.GCHandle.FromIntPtr(new IntPtr(pMgd->p_managed)).Target;
             reactor.RaiseSettingChanged((Autodesk.ProcessPower.P3dUI.UISettings.SettingType)type);
         }
     }
