@@ -9,9 +9,7 @@ namespace Autodesk.ProcessPower.P3dUI
         public static unsafe void Execute(Autodesk.AutoCAD.DatabaseServices.Database dwg)
         {
             // extract the unmanaged database pointer from dwg
-            IntPtr unmanagedDatabase = dwg.UnmanagedObject;
-            AcDbDatabase* pDb = (AcDbDatabase*)unmanagedDatabase.ToPointer();
-            Module1.AcPp3dSynchDwg(pDb);
+            Module1.AcPp3dSynchDwg((AcDbDatabase*)dwg.UnmanagedObject.ToPointer());
         }
     }
 }
