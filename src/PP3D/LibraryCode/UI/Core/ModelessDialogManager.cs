@@ -54,8 +54,7 @@ namespace Autodesk.ProcessPower.Windows
 
         public void UpdateDialogLocation()
         {
-            Size sz = new Size(Dialog.ActualWidth, Dialog.ActualHeight);
-            UpdateDialogLocation(sz);
+            UpdateDialogLocation(new Size(Dialog.ActualWidth, Dialog.ActualHeight));
         }
 
         // puts the dialog at dialogLoc, on the side that keeps it inside the screen's working area, its beak at the tracked point
@@ -112,7 +111,6 @@ namespace Autodesk.ProcessPower.Windows
                     if (!workingArea.IsEmpty)
                     {
                         Matrix toDevice = source.CompositionTarget.TransformToDevice;
-                        Matrix fromDevice = source.CompositionTarget.TransformFromDevice;
                         Vector sz = new Vector(Dialog.ActualWidth, Dialog.ActualHeight);
                         Vector szUnit = toDevice.Transform(sz);
                         Point pt = new Point(Dialog.Left, Dialog.Top);
@@ -146,8 +144,7 @@ namespace Autodesk.ProcessPower.Windows
             System.Windows.Forms.Screen scrn = System.Windows.Forms.Screen.FromPoint(loc);
             if (scrn != null) 
             {
-                Rect workArea = new Rect(scrn.WorkingArea.Left, scrn.WorkingArea.Top, scrn.WorkingArea.Width, scrn.WorkingArea.Height);   
-                return workArea; 
+                return new Rect(scrn.WorkingArea.Left, scrn.WorkingArea.Top, scrn.WorkingArea.Width, scrn.WorkingArea.Height);
             }
             return Rect.Empty;
         }
@@ -210,7 +207,6 @@ namespace Autodesk.ProcessPower.Windows
             MapItem rt = null;
             if (m_docWinMap != null)
             {
-                rt = null;
                 if (m_docWinMap.TryGetValue(doc, out rt))
                 {
                     rt.Dialog.Close();
@@ -292,7 +288,6 @@ namespace Autodesk.ProcessPower.Windows
                 if (doc == null) { doc = acAp.Application.DocumentManager.MdiActiveDocument; }
                 if (doc != null)
                 {
-                    rt = null;
                     if (m_docWinMap.TryGetValue(doc, out rt))
                     {
                         return rt.GetNextEvent();
@@ -308,7 +303,6 @@ namespace Autodesk.ProcessPower.Windows
             acAp.Document doc = e.Document;
             if (m_docWinMap != null)
             {
-                rt = null;
                 if (m_docWinMap.TryGetValue(doc, out rt))
                 {
                     rt.Dialog.Close();
@@ -325,7 +319,6 @@ namespace Autodesk.ProcessPower.Windows
                 MapItem rt = null;
                 if (m_docWinMap != null)
                 {
-                    rt = null;
                     if (m_docWinMap.TryGetValue(doc, out rt))
                     {
                         rt.Dialog.Close();
