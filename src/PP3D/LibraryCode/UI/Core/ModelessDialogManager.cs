@@ -194,22 +194,22 @@ namespace Autodesk.ProcessPower.Windows
             acAp.Document doc = FindDocument(dlg);
             if (doc != null)
             {
-                MapItem rt = m_docWinMap[doc];
-                rt.TrackPos = pos;
-                rt.TrackVec = vec;
-                if (bFollow) { rt.Follow = true; }
-                if (rt.Follow) { rt.UpdateDialogLocation(); }
+                MapItem item = m_docWinMap[doc];
+                item.TrackPos = pos;
+                item.TrackVec = vec;
+                if (bFollow) { item.Follow = true; }
+                if (item.Follow) { item.UpdateDialogLocation(); }
             }
         }
 
         public static void Dissociate(acAp.Document doc)
         {
-            MapItem rt = null;
+            MapItem item = null;
             if (m_docWinMap != null)
             {
-                if (m_docWinMap.TryGetValue(doc, out rt))
+                if (m_docWinMap.TryGetValue(doc, out item))
                 {
-                    rt.Dialog.Close();
+                    item.Dialog.Close();
                 }
             }
         }
@@ -245,10 +245,10 @@ namespace Autodesk.ProcessPower.Windows
         public static unsafe void SendModelessInterrupt(ModelessEventBase e, [MarshalAs(UnmanagedType.U1)] bool switchFocus)
         {
             acAp.Document doc = acAp.Application.DocumentManager.MdiActiveDocument;
-            MapItem rt = null;
-            if (m_docWinMap != null && doc != null && m_docWinMap.TryGetValue(doc, out rt))
+            MapItem item = null;
+            if (m_docWinMap != null && doc != null && m_docWinMap.TryGetValue(doc, out item))
             {
-                rt.QueueEvent(e);
+                item.QueueEvent(e);
                 if (switchFocus)
                 {
                     CView* acadView = Module1.acedGetAcadDwgView();
@@ -272,25 +272,25 @@ namespace Autodesk.ProcessPower.Windows
 
         private static void UpdateLocation(ValueType pair)
         {
-            MapItem rt = ((KeyValuePair<acAp.Document, MapItem>)pair).Value;
-            if (rt.Follow && rt.NeedUpdate)
+            MapItem item = ((KeyValuePair<acAp.Document, MapItem>)pair).Value;
+            if (item.Follow && item.NeedUpdate)
             {
-                rt.NeedUpdate = false;
-                rt.UpdateDialogLocation();
+                item.NeedUpdate = false;
+                item.UpdateDialogLocation();
             }
         }
 
         public static ModelessEventBase GetNextEvent(acAp.Document doc)
         {
-            MapItem rt = null;
+            MapItem item = null;
             if (m_docWinMap != null)
             {
                 if (doc == null) { doc = acAp.Application.DocumentManager.MdiActiveDocument; }
                 if (doc != null)
                 {
-                    if (m_docWinMap.TryGetValue(doc, out rt))
+                    if (m_docWinMap.TryGetValue(doc, out item))
                     {
-                        return rt.GetNextEvent();
+                        return item.GetNextEvent();
                     }
                 }
             }
@@ -299,13 +299,13 @@ namespace Autodesk.ProcessPower.Windows
 
         protected static void OnDocumentToBeDestroyed(object sender, acAp.DocumentCollectionEventArgs e)
         {
-            MapItem rt = null;
+            MapItem item = null;
             acAp.Document doc = e.Document;
             if (m_docWinMap != null)
             {
-                if (m_docWinMap.TryGetValue(doc, out rt))
+                if (m_docWinMap.TryGetValue(doc, out item))
                 {
-                    rt.Dialog.Close();
+                    item.Dialog.Close();
                 }
             }
         }
@@ -316,12 +316,12 @@ namespace Autodesk.ProcessPower.Windows
             if (ed != null)
             {
                 acAp.Document doc = ed.Document;
-                MapItem rt = null;
+                MapItem item = null;
                 if (m_docWinMap != null)
                 {
-                    if (m_docWinMap.TryGetValue(doc, out rt))
+                    if (m_docWinMap.TryGetValue(doc, out item))
                     {
-                        rt.Dialog.Close();
+                        item.Dialog.Close();
                     }
                 }
             }
