@@ -109,12 +109,9 @@ namespace Autodesk.ProcessPower.P3dUI
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            unsafe
+            if (disposing)
             {
-                if (disposing)
-                {
-                    CleanUp();
-                }
+                CleanUp();
             }
         }
 
